@@ -43,6 +43,16 @@ namespace RTMin.Tests
         public Rectangle PricePanel { get { return new Rectangle(Chart.X + 1, Chart.Y + 1, Chart.Width - 2, Chart.Height * 2 / 3 - 2); } }
         public Rectangle VolumePanel { get { return new Rectangle(Chart.X + 1, PricePanel.Bottom + 3, Chart.Width - 2, Chart.Height / 3 - 3); } }
 
+        /// <summary>The price panel's scale, as the view's diagram keeps it.</summary>
+        public PortionInfo PriceScale
+        {
+            get
+            {
+                object diagram = typeof(RTMinView).GetField("diagram", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(View);
+                return ((IList<PortionInfo>)diagram.GetType().GetProperty("Portions").GetValue(diagram))[0];
+            }
+        }
+
         public static void Pump()
         {
             for (int i = 0; i < 5; i++)
@@ -78,7 +88,7 @@ namespace RTMin.Tests
                 for (int y = area.Top; y < area.Bottom; y++)
                 {
                     Color c = bitmap.GetPixel(x, y);
-                    if (Math.Abs(c.R - color.R) <= 40 && Math.Abs(c.G - color.G) <= 40 && Math.Abs(c.B - color.B) <= 40)
+                    if (Math.Abs(c.R - color.R) <= 30 && Math.Abs(c.G - color.G) <= 30 && Math.Abs(c.B - color.B) <= 30)
                         n++;
                 }
             }
@@ -124,9 +134,12 @@ namespace RTMin.Tests
             Pump();
         }
 
-        public static string[] Texts(ToolStripItemCollection items)
+        /// <summary>The texts of the context menu's items; the menu is closed again.</summary>
+        public string[] MenuTexts()
         {
-            return items.OfType<ToolStripMenuItem>().Select(i => i.Text).ToArray();
+            ContextMenuStrip menu = PopUp();
+            menu.Close();
+            return menu.Items.OfType<ToolStripMenuItem>().Select(i => i.Text).ToArray();
         }
 
         /// <summary>Runs action on the next dialog that opens, from within its modal loop.</summary>
@@ -159,7 +172,9 @@ namespace RTMin.Tests
 
             public bool PreFilterMessage(ref Message m)
             {
-                Menu = Control.FromHandle(m.HWnd) as ContextMenuStrip ?? Menu;
+                ContextMenuStrip menu = Control.FromHandle(m.HWnd) as ContextMenuStrip;
+                if (menu != null && menu.Visible)
+                    Menu = menu;
                 return false;
             }
         }
