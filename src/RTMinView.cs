@@ -166,10 +166,12 @@ namespace BRITEZA.DBY.AddIns
                     if (value.StockId == "399300" && diagram.indexPortionDiagram != null)
                     {
                         diagram.indexPortionDiagram.IsUdsEnabled = true;
+                        diagram.IsShowIndex = true;
                     }
                     else if (diagram.indexPortionDiagram != null)
                     {
                         diagram.indexPortionDiagram.IsUdsEnabled = false;
+                        diagram.IsShowIndex = false;
                     }
                 }
             }
