@@ -520,7 +520,11 @@ namespace BRITEZA.DBY.AddIns
                             pathOfferPx.AddLine((float)x, y, (float)x, y);
                             y = XYUtility.GetY(orderTickets[ii].AvgBidPrice, portions[0].Range, portions[0].Offset, portions[0].Bounds);
                             pathBidPx.AddLine((float)x, y, (float)x, y);
-                            y = XYUtility.GetY(orderTickets[ii].TotalOfferQty, portions[1].Range, portions[1].Offset, portions[1].Bounds);
+                        }
+                        if (TradeDate.Date == 0 && orderTicketsVolume && !si.IsIndex && orderTickets != null && i > n
+                            && orderTickets.Length > ii && orderTickets[ii].AvgOfferPrice > 0)
+                        {
+                            float y = XYUtility.GetY(orderTickets[ii].TotalOfferQty, portions[1].Range, portions[1].Offset, portions[1].Bounds);
                             pathOfferVolume.AddLine((float)x, y, (float)x, y);
                             y = XYUtility.GetY(orderTickets[ii].TotalBidQty, portions[1].Range, portions[1].Offset, portions[1].Bounds);
                             pathBidVolume.AddLine((float)x, y, (float)x, y);
