@@ -118,28 +118,32 @@ namespace RTMin.Tests
             return finder.Menu;
         }
 
+        private static ToolStripMenuItem Find(ToolStripItemCollection items, string text)
+        {
+            return items.OfType<ToolStripMenuItem>().First(i => i.Text == text);
+        }
+
         /// <summary>Clicks the menu item at the path, such as "多日分时图", "最近3日".</summary>
         public void Menu(params string[] path)
         {
             ContextMenuStrip menu = PopUp();
-            ToolStripItemCollection items = menu.Items;
-            ToolStripMenuItem item = null;
-            foreach (string text in path)
-            {
-                item = items.OfType<ToolStripMenuItem>().First(i => i.Text == text);
-                items = item.DropDownItems;
-            }
             menu.Close();
+            ToolStripMenuItem item = Find(menu.Items, path[0]);
+            foreach (string text in path.Skip(1))
+                item = Find(item.DropDownItems, text);
             item.PerformClick();
             Pump();
         }
 
-        /// <summary>The texts of the context menu's items; the menu is closed again.</summary>
-        public string[] MenuTexts()
+        /// <summary>The texts of the context menu's items, or of the submenu at the path; the menu is closed again.</summary>
+        public string[] MenuTexts(params string[] path)
         {
             ContextMenuStrip menu = PopUp();
             menu.Close();
-            return menu.Items.OfType<ToolStripMenuItem>().Select(i => i.Text).ToArray();
+            ToolStripItemCollection items = menu.Items;
+            foreach (string text in path)
+                items = Find(items, text).DropDownItems;
+            return items.OfType<ToolStripMenuItem>().Select(i => i.Text).ToArray();
         }
 
         /// <summary>Runs action on the next dialog that opens, from within its modal loop.</summary>
