@@ -151,10 +151,8 @@ namespace BRITEZA.DBY.Client.Common
                 Controls.Add(new Label { Text = labels[i], Left = 8, Top = i * 28 + 11, Width = 60 });
                 Controls.Add(Fields[i] = new TextBox { Left = 72, Top = i * 28 + 8, Width = 140 });
             }
-            Button ok = new Button { Text = "确定", DialogResult = DialogResult.OK, Left = 56, Top = labels.Length * 28 + 12 };
-            Button cancel = new Button { Text = "取消", DialogResult = DialogResult.Cancel, Left = 138, Top = ok.Top, Width = ok.Width };
-            ok.Width = 74;
-            cancel.Width = 74;
+            Button ok = new Button { Text = "确定", DialogResult = DialogResult.OK, Left = 56, Top = labels.Length * 28 + 12, Width = 74 };
+            Button cancel = new Button { Text = "取消", DialogResult = DialogResult.Cancel, Left = 138, Top = ok.Top, Width = 74 };
             Controls.Add(ok);
             Controls.Add(cancel);
             AcceptButton = ok;

@@ -71,7 +71,7 @@ namespace BRITEZA.DBY.Client.Common
         /// <summary>32: the live day's book averages per slot; 60: per slot, the stocks above and below their previous close.</summary>
         public void Request(int command, byte[] body)
         {
-            StockCode code = new StockCode((ExchangeType)body[0], System.Text.Encoding.Unicode.GetString(body, 1, 12));
+            StockCode code = new StockCode((ExchangeType)body[0], System.Text.Encoding.Unicode.GetString(body, 1, 12).TrimEnd((char)0));
             using (MemoryStream ms = new MemoryStream())
             {
                 ms.Write(body, 0, 13);
