@@ -45,7 +45,6 @@ namespace RTMin.Tests
                 Assert.False(Crosshair(host, X(host, 250)));
 
                 host.Menu("多日分时图", "最近3日");
-                Rectangle dateLine = new Rectangle(2, 2, 116, 16);
                 Move(host, MouseButtons.None, host.Chart.X + 20, 200);
                 Bitmap first = host.Render().Clone(new Rectangle(box.X + 2, box.Y + 2, 116, 16), PixelFormat);
                 Move(host, MouseButtons.None, host.Chart.Right - 20, 200);
