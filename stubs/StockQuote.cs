@@ -241,7 +241,7 @@ namespace BRITEZA.DBY.Client.Common
             int end = Slot(times, StockDA.Get(code.Exchange).OrigTime / 100);
             OrderTicketsAverageItem last = new OrderTicketsAverageItem();
             List<string[]> book = Read("book.txt", 6).Where(b => b[0] == code.ToString()).ToList();
-            for (int i = 0, k = 0; i <= end && i < times.Length; i++)
+            for (int i = 0, k = 0; i <= end; i++)
             {
                 for (; k < book.Count && int.Parse(book[k][1]) <= times[i]; k++)
                 {
