@@ -550,17 +550,17 @@ namespace BRITEZA.DBY.AddIns
                 MinuteDataItem[] today = sd.Get<MinuteDataItem[]>();
                 if (today != null)
                 {
-                    // Each day's source array has ten leading slots, which are skipped. Today goes
-                    // into the last block of N slots, and earlier days go into their own blocks by
-                    // position.
-                    Array.Copy(today, 10, items, (Days - 1) * N, N);
+                    // Each day's source array has ten leading slots, which are skipped; a Hong Kong
+                    // day has none. Today goes into the last block of N slots, and earlier days go
+                    // into their own blocks by position.
+                    Array.Copy(today, stockCode.Exchange == ExchangeType.Hong_Kong ? 0 : 10, items, (Days - 1) * N, N);
                 }
                 for (int j = tradeDateList.Length - 2; j >= 0; j--)
                 {
                     MinuteDataItem[] list = sd.GetTempData<MinuteDataItem[]>(tradeDateList[j].ToString());
                     if (list != null)
                     {
-                        Array.Copy(list, 10, items, j * N, N);
+                        Array.Copy(list, stockCode.Exchange == ExchangeType.Hong_Kong ? 0 : 10, items, j * N, N);
                     }
                 }
             }

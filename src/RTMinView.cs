@@ -506,19 +506,19 @@ namespace BRITEZA.DBY.AddIns
                         if (StockCode.Exchange == ExchangeType.Exponent)
                             return;
 
-                        if (e.KeyValue >= 48 && e.KeyValue <= 57)
+                        if ((int)e.KeyCode >= 48 && (int)e.KeyCode <= 57)
                         {
                             // The digit row maps '1'..'9' (48+n) to n days and '0' to 10. For
                             // example, Alt+3 gives 3 days and Alt+0 gives 10, matching the menu
                             // range of 1 to 10.
-                            diagram.Days = e.KeyValue == 48 ? 10 : e.KeyValue - 48;
+                            diagram.Days = (int)e.KeyCode == 48 ? 10 : (int)e.KeyCode - 48;
                             Draw();
                             DrawActiveObjects();
                         }
-                        else if (e.KeyValue >= 96 && e.KeyValue <= 105)
+                        else if ((int)e.KeyCode >= 96 && (int)e.KeyCode <= 105)
                         {
                             // Numpad keys 96..105 follow the same mapping as the digit row.
-                            diagram.Days = e.KeyValue == 96 ? 10 : e.KeyValue - 96;
+                            diagram.Days = (int)e.KeyCode == 96 ? 10 : (int)e.KeyCode - 96;
                             Draw();
                             DrawActiveObjects();
                         }

@@ -86,6 +86,13 @@ namespace RTMin.Tests
                 Assert.Empty(host.Requested);
                 Assert.Equal(oneDay, Host.Count(host.Render(), Host.Style.TagColor, header));
 
+                host.View.StockCode = StockCode.Parse("HKHSIF");
+                host.Menu("多日分时图", "最近2日");
+                Assert.Contains("HKHSIF@20261210", host.Requested);
+                chart = host.Render();
+                for (int day = 0; day < 2; day++)
+                    Assert.True(Host.Count(chart, Host.Style.TagColor, new Rectangle(panel.X + day * panel.Width / 2 + 5, panel.Y, panel.Width / 2 - 60, panel.Height)) > 100);
+
                 host.View.StockCode = StockCode.Parse("EXHSI");
                 Assert.Null(host.PopUp());
                 host.Requested.Clear();
