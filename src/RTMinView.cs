@@ -481,8 +481,8 @@ namespace BRITEZA.DBY.AddIns
                     if (Control.ModifierKeys == Keys.Control)
                     {
                         var stock = new StockPicker().Pick();
-                        // Empty picks and securities already overlaid are ignored.
-                        if (!stock.IsEmpty && !diagram.Addons.Contains(stock))
+                        // Empty picks, securities already overlaid and picks past the menu's cap are ignored.
+                        if (!stock.IsEmpty && !diagram.Addons.Contains(stock) && style.DefineColors.Length > diagram.Addons.Count + 1)
                         {
                             diagram.Addons.Add(stock);
                             Request();
@@ -642,8 +642,8 @@ namespace BRITEZA.DBY.AddIns
             // Overlay options exist only on the live day.
             if (diagram.TradeDate.Date == 0)
             {
-                // The number of overlays is capped at the number of defined colors.
-                if (style.DefineColors.Length > diagram.Addons.Count)
+                // The number of overlays is capped at the number of defined colors other than entry 0.
+                if (style.DefineColors.Length > diagram.Addons.Count + 1)
                 {
                     ToolStripMenuItem miAdd = new System.Windows.Forms.ToolStripMenuItem("叠加品种");
                     menu.Items.Add(miAdd);

@@ -53,6 +53,16 @@ namespace RTMin.Tests
                 host.Menu("删除叠加", "全部");
                 Assert.Equal(0, Host.Count(host.Render(), Host.Style.DefineColors[1], host.PricePanel));
 
+                foreach (string code in new[] { "SH600000", "SH600036", "SZ000001", "SH510050", "SZ399300" })
+                {
+                    if (!host.MenuTexts().Contains("叠加品种"))
+                        break;
+                    Pick(code);
+                    host.Menu("叠加品种", "选择");
+                }
+                host.Render();
+                Assert.Equal(Host.Style.DefineColors.Length - 1, host.MenuTexts("删除叠加").Length - 1);
+
                 host.View.TradeDate = new TradeDate(20261210, 9.93f);
                 Assert.DoesNotContain("叠加品种", host.MenuTexts());
             }
