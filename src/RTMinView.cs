@@ -589,7 +589,7 @@ namespace BRITEZA.DBY.AddIns
             else
             {
                 var exinfo = StockDA.Get(StockCode.Exchange);
-                var listDate = sdStock.Get<QuoteInfo>().ListDate;
+                var listDate = sdStock != null ? sdStock.Get<QuoteInfo>().ListDate : default(QuoteInfo).ListDate;
                 // The limit-price axis is offered only when the exchange's OrigDate is later than
                 // the security's listing date.
                 if (exinfo.OrigDate > listDate)
