@@ -600,7 +600,7 @@ namespace BRITEZA.DBY.AddIns
                     }
                     if (item.LastPx > 0)
                     {
-                        if (!priceLimit || Days > 1)
+                        if (!priceLimit || Days > 1 || TradeDate.Date != 0)
                         {
                             if (maxValue < item.LastPx)
                                 maxValue = item.LastPx;

@@ -120,6 +120,10 @@ namespace RTMin.Tests
                 host.Menu("涨跌停坐标");
                 Assert.Equal(0, Host.Count(host.Render(), Host.Style.TagColor, bottom));
                 Assert.Equal(2f, host.PriceScale.Range, 3);
+                host.View.TradeDate = new TradeDate(20261210, 9.93f);
+                host.Render();
+                Assert.Equal(0.26f, host.PriceScale.Range, 3);
+                host.View.TradeDate = new TradeDate();
 
                 Assert.Equal(0, Host.Count(host.Render(), Host.Style.ShadowColor, panel));
                 host.Menu("集合竞价");
