@@ -319,7 +319,7 @@ namespace BRITEZA.DBY.AddIns
                     }
                 }
             }
-            else if (data.Command == 60)
+            else if (data.Command == 60 && data.Usable)
             {
                 int offset = 0;
                 ExchangeType ex = (ExchangeType)data.Body[offset];

@@ -3,6 +3,7 @@ using System.Linq;
 using System.Windows.Forms;
 using BRITEZA.DBY.Client.Common;
 using BRITEZA.DBY.Entity;
+using BRITEZA.DBY.Entity.Interface;
 using Xunit;
 
 namespace RTMin.Tests
@@ -108,6 +109,7 @@ namespace RTMin.Tests
             using (Host host = new Host("SZ399300"))
             {
                 Assert.Contains("command60", host.Requested);
+                host.View.OnResponsed(host, new ResponseEventArgs<ResponseData>(new ResponseData { Command = 60, Usable = false, Body = new byte[0] }));
                 Rectangle panel = new Rectangle(host.Chart.X + 1, host.Chart.Bottom - host.Chart.Height / 4 + 2, host.Chart.Width - 2, host.Chart.Height / 4 - 3);
                 Bitmap chart = host.Render();
                 Assert.True(Host.Count(chart, Host.Style.UpColor, panel) > 200, "up count");
