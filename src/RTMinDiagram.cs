@@ -272,10 +272,8 @@ namespace BRITEZA.DBY.AddIns
                 // steps where i % 4 == 3 are dotted.
                 float subWidth = bounds.Width / 18f / Days;
                 for (int j = 0; j < Days; j++) {
-                    if (Days == 1) {
-                        if (drawTagX != null) {
-                            drawTagX(0, 0, a);
-                        }
+                    if (drawTagX != null) {
+                        drawTagX(0, j, a);
                     }
                     for (int i = 0; i < 18; i++)
                     {
