@@ -40,6 +40,8 @@ namespace BRITEZA.DBY.AddIns
         [Dependency]
         public IAddInContainer AddInContainer { set { addInContainer = value; } }
 
+        private ContextMenuStrip popUpMenu;
+
         private EventHandler<DataEventArgs<StockCode>> stockChanged;
         [BRITEZA.DBY.AddIn.LinkageEventPublication("切换证券代码")]
         public event EventHandler<DataEventArgs<StockCode>> StockChanged
@@ -573,7 +575,12 @@ namespace BRITEZA.DBY.AddIns
             var sdStock = StockDA.Get(StockCode);
             var stockInfo = sdStock != null ? sdStock.Get<StockInfo>() : default(StockInfo);
 
-            ContextMenuStrip menu = new ContextMenuStrip();
+            // The previous right-click's menu is released before a new one is built.
+            if (popUpMenu != null)
+            {
+                popUpMenu.Dispose();
+            }
+            ContextMenuStrip menu = popUpMenu = new ContextMenuStrip();
 
             // While a fixed day is shown, the menu only offers the return to the current day (Date
             // 0) instead of the chart options.
