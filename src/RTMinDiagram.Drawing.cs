@@ -250,7 +250,7 @@ namespace BRITEZA.DBY.AddIns
             style.DrawRectangle(bounds, style.ForeColor, g);
             // m is the number of horizontal bands. If the height is under 30 pixels, m is 0, and
             // only the top tag is drawn with no gridlines.
-            int m = (int)(bounds.Height / 30);
+            int m = (int)(bounds.Height / RowSpace);
             float subHeight = m == 0 ? bounds.Height : bounds.Height / m;
             float h = bounds.Y;
             if (drawTagY != null)
@@ -345,7 +345,7 @@ namespace BRITEZA.DBY.AddIns
                 style.DrawRectangle(rf, style.ForeColor, g);
             }
             style.DrawRectangle(bounds, style.ForeColor, g);
-            int m = (int)(bounds.Height / 40);
+            int m = (int)(bounds.Height / IndexRowSpace);
             float subHeight = m == 0 ? bounds.Height : bounds.Height / m;
             float h = bounds.Y;
             if (drawTagY != null)
