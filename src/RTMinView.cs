@@ -508,19 +508,19 @@ namespace BRITEZA.DBY.AddIns
                         if (StockCode.Exchange == ExchangeType.Exponent)
                             return;
 
-                        if ((int)e.KeyCode >= 48 && (int)e.KeyCode <= 57)
+                        if (e.KeyCode >= Keys.D0 && e.KeyCode <= Keys.D9)
                         {
-                            // The digit row maps '1'..'9' (48+n) to n days and '0' to 10. For
+                            // The digit row maps '1'..'9' to n days and '0' to 10. For
                             // example, Alt+3 gives 3 days and Alt+0 gives 10, matching the menu
                             // range of 1 to 10.
-                            diagram.Days = (int)e.KeyCode == 48 ? 10 : (int)e.KeyCode - 48;
+                            diagram.Days = e.KeyCode == Keys.D0 ? 10 : e.KeyCode - Keys.D0;
                             Draw();
                             DrawActiveObjects();
                         }
-                        else if ((int)e.KeyCode >= 96 && (int)e.KeyCode <= 105)
+                        else if (e.KeyCode >= Keys.NumPad0 && e.KeyCode <= Keys.NumPad9)
                         {
-                            // Numpad keys 96..105 follow the same mapping as the digit row.
-                            diagram.Days = (int)e.KeyCode == 96 ? 10 : (int)e.KeyCode - 96;
+                            // The numpad digits follow the same mapping as the digit row.
+                            diagram.Days = e.KeyCode == Keys.NumPad0 ? 10 : e.KeyCode - Keys.NumPad0;
                             Draw();
                             DrawActiveObjects();
                         }
