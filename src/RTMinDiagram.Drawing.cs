@@ -16,7 +16,6 @@ namespace BRITEZA.DBY.AddIns
     {
         private delegate void Action(int x, int i, int ii);
         private delegate void DrawTagX(int i, int iDay, float x);
-        private Graphics gg;
         
         /// <summary>
         /// Returns the x position stored at index i, or -1 when i is negative, past the end, or the
@@ -79,11 +78,10 @@ namespace BRITEZA.DBY.AddIns
             RectangleF mBounds = new RectangleF(portion1.Bounds.X, portion1.Bounds.Y, portion1.Bounds.Width, portion1.Bounds.Height / 2f);
             float h = style.RowHeight;
             StockInfo si = sd.Get<StockInfo>();
-            TradeDate tradeDate = TradeDate;
             float prePrice;
             // For a historical date the previous close is recovered from the scale itself. Init
             // sets Offset = Range/2 - prePrice, so prePrice = Range/2 - Offset.
-            if (tradeDate.Date != 0)
+            if (TradeDate.Date != 0)
             {
                 prePrice = portions[0].Range / 2f - portions[0].Offset;
             }
@@ -422,7 +420,6 @@ namespace BRITEZA.DBY.AddIns
         /// </summary>
         public void Draw(Graphics g)
         {
-            gg = g;
             g.Clear(style.BackColor);
             if (TradeDate.Date > 0)
             {

@@ -624,8 +624,7 @@ namespace BRITEZA.DBY.AddIns
                             {
                                 //如果是当日的数据 累加价格和数量的实时数据
                                
-                                int m;
-                                m = i % N;
+                                int m = i % N;
                                 if (ooo != null && ooo.Length > m)
                                 {
                                     OrderTicketsAverageItem ota = ooo[m];

@@ -375,8 +375,6 @@ namespace BRITEZA.DBY.AddIns
         {
             if (style == null) return;
 
-            StockData stt = StockDA.Get(StockCode);
-
             diagram.Init(bounds, style);
             diagram.Draw(g);
         }
@@ -722,9 +720,7 @@ namespace BRITEZA.DBY.AddIns
                 }
             }
 
-            bool showhalf = true;
-            var ss = StockDA.Get(StockCode);
-            if (ss != null && !ss.Get<StockInfo>().IsIndex)
+            if (sdStock != null && !sdStock.Get<StockInfo>().IsIndex)
             {
                 // The call-auction option appears only in the single-day, full-session view.
                 if (diagram.Days == 1 && !diagram.Half)
@@ -795,7 +791,7 @@ namespace BRITEZA.DBY.AddIns
             }
 
 
-            if (ss != null)
+            if (sdStock != null)
             {
                 if (StockCode.Exchange != ExchangeType.Exponent)
                 {
