@@ -512,17 +512,17 @@ namespace BRITEZA.DBY.AddIns
                             && orderTickets.Length > ii && orderTickets[ii].AvgOfferPrice > 0)
                         {
                             float y = XYUtility.GetY(orderTickets[ii].AvgOfferPrice, portions[0].Range, portions[0].Offset, portions[0].Bounds);
-                            pathOfferPx.AddLine((float)x, y, (float)x, y);
+                            pathOfferPx.AddLine(x, y, x, y);
                             y = XYUtility.GetY(orderTickets[ii].AvgBidPrice, portions[0].Range, portions[0].Offset, portions[0].Bounds);
-                            pathBidPx.AddLine((float)x, y, (float)x, y);
+                            pathBidPx.AddLine(x, y, x, y);
                         }
                         if (TradeDate.Date == 0 && orderTicketsVolume && !si.IsIndex && orderTickets != null && i > n
                             && orderTickets.Length > ii && orderTickets[ii].AvgOfferPrice > 0)
                         {
                             float y = XYUtility.GetY(orderTickets[ii].TotalOfferQty, portions[1].Range, portions[1].Offset, portions[1].Bounds);
-                            pathOfferVolume.AddLine((float)x, y, (float)x, y);
+                            pathOfferVolume.AddLine(x, y, x, y);
                             y = XYUtility.GetY(orderTickets[ii].TotalBidQty, portions[1].Range, portions[1].Offset, portions[1].Bounds);
-                            pathBidVolume.AddLine((float)x, y, (float)x, y);
+                            pathBidVolume.AddLine(x, y, x, y);
                         }
                         MinuteDataItem item = items[i];
                         if (Days > 1 && i % N == 0)
@@ -536,7 +536,7 @@ namespace BRITEZA.DBY.AddIns
                                 if (item.AveragePx > 0 && item.AveragePx >= Math.Abs(portions[0].Offset))
                                 {
                                     float y = XYUtility.GetY(item.AveragePx, portions[0].Range, portions[0].Offset, portions[0].Bounds);
-                                    pathAveragePx.AddLine((float)x, y, (float)x, y);
+                                    pathAveragePx.AddLine(x, y, x, y);
                                 }
                             }
                         }
@@ -545,7 +545,7 @@ namespace BRITEZA.DBY.AddIns
                             if (item.LastPx > 0 && item.AveragePx > 0 && item.AveragePx >= Math.Abs(portions[0].Offset))
                             {
                                 float y = XYUtility.GetY(item.AveragePx, portions[0].Range, portions[0].Offset, portions[0].Bounds);
-                                pathAveragePx.AddLine((float)x, y, (float)x, y);
+                                pathAveragePx.AddLine(x, y, x, y);
                             }
                         }
                         if (Days > 1 && i % N == 0)
@@ -557,9 +557,9 @@ namespace BRITEZA.DBY.AddIns
                             float y = XYUtility.GetY(item.LastPx, portions[0].Range, portions[0].Offset, portions[0].Bounds);
                             if (iLast == xyStatus.Offset)
                             {
-                                pathLastPx.AddLine(portions[0].Bounds.X, y, (float)x, y);
+                                pathLastPx.AddLine(portions[0].Bounds.X, y, x, y);
                             }
-                            pathLastPx.AddLine((float)x, y, (float)x, y);
+                            pathLastPx.AddLine(x, y, x, y);
                         }
                         else
                         {
@@ -568,7 +568,7 @@ namespace BRITEZA.DBY.AddIns
                             if (i < iFirst || iLast < 0)
                             {
                                 float y = portions[0].Bounds.Y + portions[0].Bounds.Height / 2f;
-                                pathLastPx.AddLine((float)x, y, (float)x, y);
+                                pathLastPx.AddLine(x, y, x, y);
                             }
                         }
                         if (item.Volume > 0)
@@ -578,17 +578,17 @@ namespace BRITEZA.DBY.AddIns
                             // previous slot's. The first slot always uses the neutral colour.
                             if (i > 0 && item.LastPx > items[i - 1].LastPx)
                             {
-                                pathVolumeUp.AddLine((float)x, y - 2, (float)x, portions[1].Bounds.Bottom - 2);
+                                pathVolumeUp.AddLine(x, y - 2, x, portions[1].Bounds.Bottom - 2);
                                 pathVolumeUp.CloseFigure();
                             }
                             else if (i > 0 && item.LastPx < items[i - 1].LastPx)
                             {
-                                pathVolumeDown.AddLine((float)x, y - 2, (float)x, portions[1].Bounds.Bottom - 2);
+                                pathVolumeDown.AddLine(x, y - 2, x, portions[1].Bounds.Bottom - 2);
                                 pathVolumeDown.CloseFigure();
                             }
                             else
                             {
-                                pathVolumeLine.AddLine((float)x, y - 2, (float)x, portions[1].Bounds.Bottom - 2);
+                                pathVolumeLine.AddLine(x, y - 2, x, portions[1].Bounds.Bottom - 2);
                                 pathVolumeLine.CloseFigure();
                             }
                         }
@@ -596,7 +596,7 @@ namespace BRITEZA.DBY.AddIns
                             if (item.HoldVolume > 0)
                             {
                                 float y = XYUtility.GetY(item.HoldVolume, piHold.Range, piHold.Offset, portions[1].Bounds);
-                                pathHold.AddLine((float)x, y, (float)x, y);
+                                pathHold.AddLine(x, y, x, y);
                             }
                         }
                         foreach (StockCode key in pathList.Keys)
@@ -608,7 +608,7 @@ namespace BRITEZA.DBY.AddIns
                                 if (d > 0)
                                 {
                                     float y = XYUtility.GetY(d, portions[0].Range, portions[0].Offset, portions[0].Bounds);
-                                    path.AddLine((float)x, y, (float)x, y);
+                                    path.AddLine(x, y, x, y);
                                 }
                             }
                         }
