@@ -461,11 +461,11 @@ namespace BRITEZA.DBY.AddIns
         {
             this.style = style;
             sd = StockDA.Get(stockCode);
-            float zoom = 60;
-            float tag = this.style.RowHeight;
+            float labelWidth = 60;
+            float rowHeight = this.style.RowHeight;
             // The layout reserves 60 pixels on each side for axis labels, and one row above and
             // below for the header and time tags.
-            this.bounds = new RectangleF(bounds.X + zoom, bounds.Y + tag, bounds.Width - zoom - zoom, bounds.Height - tag - tag);
+            this.bounds = new RectangleF(bounds.X + labelWidth, bounds.Y + rowHeight, bounds.Width - labelWidth - labelWidth, bounds.Height - rowHeight - rowHeight);
             RectangleF portionBounds1 = new RectangleF(this.bounds.X, this.bounds.Y, this.bounds.Width, this.bounds.Height / 3f * 2f);
             RectangleF portionBounds2 = new RectangleF(this.bounds.X, portionBounds1.Bottom, this.bounds.Width, this.bounds.Height / 3f);
             RectangleF portionBounds3 = new RectangleF(this.bounds.X, portionBounds2.Bottom, 0, 0);
@@ -571,11 +571,11 @@ namespace BRITEZA.DBY.AddIns
 
             if (items != null && items.Length > 0)
             {
-                float max = float.MaxValue;
+                float minHold = float.MaxValue;
                 float maxValue = 0;
                 float minValue = float.MaxValue;
                 float maxTrade = 0;
-                float volume = 0;
+                float maxHold = 0;
                 // When price limits are shown for live data, the scale is pinned to the limit
                 // prices and last prices are not included.
                 if (priceLimit && TradeDate.Date == 0)
@@ -583,7 +583,7 @@ namespace BRITEZA.DBY.AddIns
                     minValue = si.TodayBottomPrice;
                     maxValue = si.TodayTopPrice;
                 }
-                OrderTicketsAverageItem[] ooo = sd.Get<OrderTicketsAverageItem[]>();
+                OrderTicketsAverageItem[] orderTickets = sd.Get<OrderTicketsAverageItem[]>();
                 
                 for (int i = xyStatus.Offset; i < items.Length; i++)
                 {
@@ -610,11 +610,11 @@ namespace BRITEZA.DBY.AddIns
                         if (maxTrade < item.Volume)
                             maxTrade = item.Volume;
                         if (stockCode.Exchange == ExchangeType.Hong_Kong) {
-                            if (volume < item.HoldVolume) {
-                                volume = item.HoldVolume;
+                            if (maxHold < item.HoldVolume) {
+                                maxHold = item.HoldVolume;
                             }
-                            if (max > item.HoldVolume) {
-                                max = item.HoldVolume;
+                            if (minHold > item.HoldVolume) {
+                                minHold = item.HoldVolume;
                             }
 
                         }
@@ -625,9 +625,9 @@ namespace BRITEZA.DBY.AddIns
                                 //如果是当日的数据 累加价格和数量的实时数据
                                
                                 int m = i % N;
-                                if (ooo != null && ooo.Length > m)
+                                if (orderTickets != null && orderTickets.Length > m)
                                 {
-                                    OrderTicketsAverageItem ota = ooo[m];
+                                    OrderTicketsAverageItem ota = orderTickets[m];
                                     if (ota.AvgOfferPrice > maxValue)
                                     {
                                         maxValue = ota.AvgOfferPrice;
@@ -643,9 +643,9 @@ namespace BRITEZA.DBY.AddIns
                             if (orderTicketsVolume)
                             {
                                 int m = i % N;
-                                if (ooo != null && ooo.Length > m)
+                                if (orderTickets != null && orderTickets.Length > m)
                                 {
-                                    OrderTicketsAverageItem ota = ooo[m];
+                                    OrderTicketsAverageItem ota = orderTickets[m];
                                     if (ota.TotalBidQty > maxTrade)
                                     {
                                         maxTrade = ota.TotalBidQty;
@@ -688,8 +688,8 @@ namespace BRITEZA.DBY.AddIns
                 if (stockCode.Exchange == ExchangeType.Hong_Kong) {
                     // The open-interest scale is set so that its minimum sits at the panel's
                     // midpoint.
-                    piHold.Range = volume == 0 ? 0 : (volume - max) * 2;
-                    piHold.Offset = volume == 0 ? 0 : volume - max - max;
+                    piHold.Range = maxHold == 0 ? 0 : (maxHold - minHold) * 2;
+                    piHold.Offset = maxHold == 0 ? 0 : maxHold - minHold - minHold;
                 }
             }
             portions[0].Range = portions0Range;
