@@ -14,7 +14,7 @@ namespace BRITEZA.DBY.AddIns
 {
     partial class RTMinDiagram
     {
-        private delegate void Action(int x, int i, int ii);
+        private delegate void SlotAction(int x, int i, int ii);
         private delegate void DrawTagX(int i, int iDay, float x);
         
         /// <summary>
@@ -37,7 +37,7 @@ namespace BRITEZA.DBY.AddIns
         /// Calls the action once per visible slot, from the first shown index to xyStatus.End
         /// inclusive. A negative offset is clamped to zero.
         /// </summary>
-        private void ForEach(Action action)
+        private void ForEach(SlotAction action)
         {
             for (int i = xyStatus.Offset > 0 ? xyStatus.Offset : 0; i <= xyStatus.End; i++)
             {
