@@ -599,15 +599,15 @@ namespace BRITEZA.DBY.AddIns
                 // the security's listing date.
                 if (exinfo.OrigDate > listDate)
                 {
-                    ToolStripMenuItem DZTItem = new ToolStripMenuItem("涨跌停坐标", null,
+                    ToolStripMenuItem priceLimitMenuItem = new ToolStripMenuItem("涨跌停坐标", null,
                         (sender, e) =>
                         {
                             diagram.PriceLimit = !diagram.PriceLimit;
                             Draw();
                             DrawActiveObjects();
                         });
-                    DZTItem.Checked = diagram.PriceLimit;
-                    menu.Items.Add(DZTItem);
+                    priceLimitMenuItem.Checked = diagram.PriceLimit;
+                    menu.Items.Add(priceLimitMenuItem);
                 }
 
                 ToolStripMenuItem halfMenuItem = new ToolStripMenuItem("半场走势", null,
@@ -620,8 +620,8 @@ namespace BRITEZA.DBY.AddIns
                 halfMenuItem.Checked = diagram.Half;
                 menu.Items.Add(halfMenuItem);
 
-                ToolStripMenuItem daysSubMenuItem1 = new ToolStripMenuItem("多日分时图");
-                menu.Items.Add(daysSubMenuItem1);
+                ToolStripMenuItem daysSubMenuItem = new ToolStripMenuItem("多日分时图");
+                menu.Items.Add(daysSubMenuItem);
 
                 ToolStripMenuItem daysMenuItem1 = new ToolStripMenuItem("当日分时图", null,
                     (sender, e) =>
@@ -631,8 +631,8 @@ namespace BRITEZA.DBY.AddIns
                         DrawActiveObjects();
                     });
                 daysMenuItem1.Checked = diagram.Days == 1;
-                daysSubMenuItem1.DropDown.Items.Add(daysMenuItem1);
-                daysSubMenuItem1.DropDown.Items.Add(new ToolStripSeparator());
+                daysSubMenuItem.DropDown.Items.Add(daysMenuItem1);
+                daysSubMenuItem.DropDown.Items.Add(new ToolStripSeparator());
 
                 // Each item carries its day count in Tag, which SetDays unboxes as int.
                 for (int i = 2; i <= 10; i++)
@@ -640,7 +640,7 @@ namespace BRITEZA.DBY.AddIns
                     ToolStripMenuItem daysMenuItem = new ToolStripMenuItem(string.Format("最近{0}日", i), null, new System.EventHandler(SetDays));
                     daysMenuItem.Tag = i;
                     daysMenuItem.Checked = diagram.Days == i;
-                    daysSubMenuItem1.DropDown.Items.Add(daysMenuItem);
+                    daysSubMenuItem.DropDown.Items.Add(daysMenuItem);
                 }
             }
 
@@ -725,15 +725,15 @@ namespace BRITEZA.DBY.AddIns
                 // The call-auction option appears only in the single-day, full-session view.
                 if (diagram.Days == 1 && !diagram.Half)
                 {
-                    ToolStripMenuItem dataSubMenuItem = new ToolStripMenuItem("集合竞价", null,
+                    ToolStripMenuItem beforeOrderMenuItem = new ToolStripMenuItem("集合竞价", null,
                     (sender, e) =>
                     {
                         diagram.BeforeOrder = !diagram.BeforeOrder;
                         Draw();
                         DrawActiveObjects();
                     });
-                    dataSubMenuItem.Checked = diagram.BeforeOrder;
-                    menu.Items.Add(dataSubMenuItem);
+                    beforeOrderMenuItem.Checked = diagram.BeforeOrder;
+                    menu.Items.Add(beforeOrderMenuItem);
                 }
 
 
@@ -743,7 +743,7 @@ namespace BRITEZA.DBY.AddIns
                     // The order-ticket layers are offered only to the 机构 data level.
                     if (remoting.Identity.Right.DataLevel == UserDataLevel.机构)
                     {
-                        ToolStripMenuItem dataSubMenuIte1 = new ToolStripMenuItem("盘口隧道", null,
+                        ToolStripMenuItem orderTicketsPriceMenuItem = new ToolStripMenuItem("盘口隧道", null,
                             (sender, e) =>
                             {
                                 diagram.OrderTicketsPrice = !diagram.OrderTicketsPrice;
@@ -757,10 +757,10 @@ namespace BRITEZA.DBY.AddIns
                                 Draw();
                                 DrawActiveObjects();
                             });
-                        dataSubMenuIte1.Checked = diagram.OrderTicketsPrice;
-                        menu.Items.Add(dataSubMenuIte1);
+                        orderTicketsPriceMenuItem.Checked = diagram.OrderTicketsPrice;
+                        menu.Items.Add(orderTicketsPriceMenuItem);
 
-                        ToolStripMenuItem dataSubMenuItem = new ToolStripMenuItem("操盘线", null,
+                        ToolStripMenuItem orderTicketsVolumeMenuItem = new ToolStripMenuItem("操盘线", null,
                             (sender, e) =>
                             {
                                 diagram.OrderTicketsVolume = !diagram.OrderTicketsVolume;
@@ -772,8 +772,8 @@ namespace BRITEZA.DBY.AddIns
                                 Draw();
                                 DrawActiveObjects();
                             });
-                        dataSubMenuItem.Checked = diagram.OrderTicketsVolume;
-                        menu.Items.Add(dataSubMenuItem);
+                        orderTicketsVolumeMenuItem.Checked = diagram.OrderTicketsVolume;
+                        menu.Items.Add(orderTicketsVolumeMenuItem);
                     }
                 }
 
