@@ -236,12 +236,12 @@ namespace BRITEZA.DBY.AddIns
         /// </summary>
         private void DrawCoordinateBase(Graphics g, RectangleF bounds, Action<float> drawTagY, DrawTagX drawTagX)
         {
-            // For a single day on non-Hong Kong exchanges with no offset, a shaded strip 1/25 of
-            // the width is reserved on the left, and the time grid starts after it.
-            float zoom = Days == 1 && xyStatus.Offset == 0 && stockCode.Exchange < ExchangeType.Hong_Kong ? bounds.Width / 25f : 0f;
-            if (zoom > 0)
+            // For a single day on non-Hong Kong exchanges with no offset (the call auction shown), a
+            // shaded strip 1/25 of the width holds its slots, and the time grid starts after it.
+            float auctionWidth = Days == 1 && xyStatus.Offset == 0 && stockCode.Exchange < ExchangeType.Hong_Kong ? bounds.Width / 25f : 0f;
+            if (auctionWidth > 0)
             {
-                RectangleF rf = new RectangleF(bounds.X, bounds.Y, zoom, bounds.Height);
+                RectangleF rf = new RectangleF(bounds.X, bounds.Y, auctionWidth, bounds.Height);
                 style.FillRectangle(rf, style.ShadowColor, g);
                 style.DrawRectangle(rf, style.ForeColor, g);
             }
@@ -299,10 +299,10 @@ namespace BRITEZA.DBY.AddIns
                 }
             }
             else {
-                float a = bounds.X + zoom;
+                float a = bounds.X + auctionWidth;
                 // Elsewhere, 8 steps per day are drawn, with solid labelled lines on even steps.
                 // The closing tag at step 8 is drawn only for a single day.
-                float subWidth = (bounds.Width - zoom) / 8f / Days;
+                float subWidth = (bounds.Width - auctionWidth) / 8f / Days;
                 for(int j = 0; j < Days; j++)
                 for (int i = 0; i < 8; i++)
                 {
@@ -335,10 +335,10 @@ namespace BRITEZA.DBY.AddIns
         /// </summary>
         private void DrawCoordinateBase(Graphics g, RectangleF bounds, Action<float> drawTagY)
         {
-             float zoom = Days == 1 && xyStatus.Offset == 0 && stockCode.Exchange < ExchangeType.Hong_Kong ? bounds.Width / 25f : 0f;
-            if (zoom > 0)
+             float auctionWidth = Days == 1 && xyStatus.Offset == 0 && stockCode.Exchange < ExchangeType.Hong_Kong ? bounds.Width / 25f : 0f;
+            if (auctionWidth > 0)
             {
-                RectangleF rf = new RectangleF(bounds.X, bounds.Y, zoom, bounds.Height);
+                RectangleF rf = new RectangleF(bounds.X, bounds.Y, auctionWidth, bounds.Height);
                 style.FillRectangle(rf, style.ShadowColor, g);
                 style.DrawRectangle(rf, style.ForeColor, g);
             }

@@ -32,8 +32,8 @@ namespace BRITEZA.DBY.AddIns
         private const int IndexRowSpace = 40;
         
         /// <summary>
-        /// The default layout has 251 slots, of which 241 are shown after an offset of 0 set later
-        /// in Init.
+        /// The default layout shows all 251 slots; Init sets the layout of the shown exchange and
+        /// view.
         /// </summary>
         private XYStatus xyStatus = new XYStatus(251, 251, 0);
        
@@ -827,11 +827,11 @@ namespace BRITEZA.DBY.AddIns
                     return;
                 StockInfo si0 = sd.Get<StockInfo>();
 
-                KLineData[] klinData = null;
+                KLineData[] klineData = null;
 
                 if (si0.IsIndex)
                 {
-                    klinData = Array.ConvertAll(items, delegate(MinuteDataItem mdi)
+                    klineData = Array.ConvertAll(items, delegate(MinuteDataItem mdi)
                     {
                         KLineData kd=new KLineData();
                         // Index slots earlier than 925 copy slot 10, so early points carry the
@@ -861,7 +861,7 @@ namespace BRITEZA.DBY.AddIns
                 }
                 else
                 {
-                    klinData = Array.ConvertAll(items, delegate(MinuteDataItem mdi)
+                    klineData = Array.ConvertAll(items, delegate(MinuteDataItem mdi)
                     {
                         return new KLineData()
                         {
@@ -876,8 +876,8 @@ namespace BRITEZA.DBY.AddIns
                     });
                 }
 
-                provideBaseKData = Logic.GetProvideKData(stockCode, klinData, TransFSPeriods, true);
-                provideKData = Logic.GetProvideKData(stockCode, klinData, TransFSPeriods, false);
+                provideBaseKData = Logic.GetProvideKData(stockCode, klineData, TransFSPeriods, true);
+                provideKData = Logic.GetProvideKData(stockCode, klineData, TransFSPeriods, false);
                 indexPortionDiagram.CalculateIdx(this);
             }
             else
